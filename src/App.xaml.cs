@@ -70,6 +70,8 @@ namespace ServiceChecker
                 window.Show();
             }
 
+            if (!_mainViewModel.CheckUpdateOnStartup) { return; }
+
             var executingAssembly = Assembly.GetExecutingAssembly();
             var assemblyName = executingAssembly.GetName();
             var updatesUriBase = new Uri("https://www.valterex.example");
@@ -107,7 +109,7 @@ namespace ServiceChecker
                         Process.Start("msiexec.exe", "/i \"" + localMsi + "\"");
                         dispatcher.Invoke(new Action(() =>
                         {
-                            window.Close();
+                            Shutdown();
                         }));
                     }
                 }

@@ -157,6 +157,7 @@ namespace ServiceChecker
                 foreach (Target checkable in e.OldItems)
                 {
                     checkable.PropertyChanged -= Checkable_PropertyChanged;
+                    checkable.OnActivate(false);
                 }
                 Save();
             }
