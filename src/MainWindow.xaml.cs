@@ -107,6 +107,7 @@ namespace ServiceChecker
             if (viewModel != null)
             {
                 viewModel.PropertyChanged += OnPropertyChanged;
+                OnPropertyChanged(viewModel, new PropertyChangedEventArgs(nameof(MainViewModel.CheckRatio)));
             }
             _mainViewModel = viewModel;
         }
