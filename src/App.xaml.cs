@@ -15,7 +15,7 @@ namespace ServiceChecker
 {
     public partial class App : Application
     {
-        private readonly string _runDirectory;
+        private readonly string _settingsDirectory;
         private readonly string _settingsPath;
         private readonly XmlSerializer _settingsSerializer;
         private readonly string _runAtStartupExpectedPath;
@@ -26,7 +26,7 @@ namespace ServiceChecker
             _settingsPath = "appSettings.xml";
             _settingsSerializer = new XmlSerializer(typeof(AppSettings));
             _runAtStartupExpectedPath = Process.GetCurrentProcess().MainModule.FileName;
-            _runDirectory = Path.GetDirectoryName(_runAtStartupExpectedPath);
+            _settingsDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valterex\\MarcoPoll");
 
             _mainViewModel = new MainViewModel
             {
@@ -38,7 +38,7 @@ namespace ServiceChecker
         {
             base.OnStartup(e);
 
-            if (!new FileInfo(Path.Combine(_runDirectory, _settingsPath)).Exists)
+            if (!new FileInfo(Path.Combine(_settingsDirectory, _settingsPath)).Exists)
             {
                 var appSettings = new AppSettings
                 {
@@ -47,7 +47,7 @@ namespace ServiceChecker
                 OnSaveConfiguration(appSettings);
             }
 
-            var settingsFileInfo = new FileInfo(Path.Combine(_runDirectory, _settingsPath));
+            var settingsFileInfo = new FileInfo(Path.Combine(_settingsDirectory, _settingsPath));
             using (var settingsStream = settingsFileInfo.OpenRead())
             {
                 var appSettings = (AppSettings)_settingsSerializer.Deserialize(settingsStream);
@@ -123,7 +123,7 @@ namespace ServiceChecker
 
         private void OnSaveConfiguration(AppSettings appSettings)
         {
-            using (var settingsFileStream = File.Create(Path.Combine(_runDirectory, _settingsPath)))
+            using (var settingsFileStream = File.Create(Path.Combine(_settingsDirectory, _settingsPath)))
             {
                 _settingsSerializer.Serialize(settingsFileStream, appSettings);
             }

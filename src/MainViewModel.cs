@@ -203,7 +203,7 @@ namespace ServiceChecker
         {
             get
             {
-                var key = _runAtStartupKey.OpenSubKey(_runAtStartupKeyPath);
+                using var key = _runAtStartupKey.OpenSubKey(_runAtStartupKeyPath);
                 if (key == null) { return false; }
                 var asString = key.GetValue(_assemblyName) as string;
                 return !string.IsNullOrEmpty(asString) && asString == _runAtStartupExpectedPath;
@@ -212,7 +212,7 @@ namespace ServiceChecker
             {
                 if (value != RunAtStartup)
                 {
-                    var key = _runAtStartupKey.OpenSubKey(_runAtStartupKeyPath, true);
+                    using var key = _runAtStartupKey.OpenSubKey(_runAtStartupKeyPath, true);
                     if (value)
                     {
                         key.SetValue(_assemblyName, _runAtStartupExpectedPath);

@@ -126,7 +126,12 @@ namespace ServiceChecker
                 {
                     var iconName = mainViewModel.CheckRatio < 1 ? "ledred" : "ledgreen";
                     var icon = GetResourceInfo("MarcoPoll", $"Resources\\{iconName}.ico");
-                    _ni.Icon = new Icon(icon.Stream);
+                    var oldIcon = _ni.Icon;
+                    using (var stream = icon.Stream)
+                    {
+                        _ni.Icon = new Icon(stream);
+                    }
+                    oldIcon?.Dispose();
                 }
             }
         }

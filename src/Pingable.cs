@@ -76,6 +76,10 @@ namespace ServiceChecker
                 }
                 IsChecked = isChecked;
             }
+            catch (PingException)
+            {
+                IsChecked = false;
+            }
             catch
             {
             }

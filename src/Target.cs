@@ -58,9 +58,9 @@ namespace ServiceChecker
                 Set(ref _macAddress, value);
                 if (!string.IsNullOrEmpty(value))
                 {
-                    var parts = value.Split(":").Select(s => byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
-                    var bytes = parts.ToArray();
-                    _canSendWOL = bytes.Length == 6;
+                    var parts = value.Split(':', '-');
+                    var bytes = new byte[parts.Length];
+                    _canSendWOL = bytes.Length == 6 && parts.Select((s, i) => byte.TryParse(s, System.Globalization.NumberStyles.HexNumber, null, out bytes[i])).All(parsed => parsed);
                     if (_canSendWOL)
                     {
                         for (int i = 0; i < 16; i++)

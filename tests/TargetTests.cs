@@ -29,6 +29,12 @@ namespace MarcoPoll.Tests
 
             pingable.MACAddress = "00:1A:2B:3C:4D:5E";
             Assert.True(pingable.SendWOL.CanExecute(null));
+
+            pingable.MACAddress = "00:1A:2B:3C:4D:5E:";
+            Assert.False(pingable.SendWOL.CanExecute(null));
+
+            pingable.MACAddress = "00-1A-2B-3C-4D-5E";
+            Assert.True(pingable.SendWOL.CanExecute(null));
         }
     }
 }
