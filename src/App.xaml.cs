@@ -18,14 +18,12 @@ namespace ServiceChecker
         private readonly string _settingsDirectory;
         private readonly string _settingsPath;
         private readonly XmlSerializer _settingsSerializer;
-        private readonly string _runAtStartupExpectedPath;
         private readonly MainViewModel _mainViewModel;
 
         public App()
         {
             _settingsPath = "appSettings.xml";
             _settingsSerializer = new XmlSerializer(typeof(AppSettings));
-            _runAtStartupExpectedPath = Process.GetCurrentProcess().MainModule.FileName;
             _settingsDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valterex\\MarcoPoll");
 
             _mainViewModel = new MainViewModel
