@@ -12,7 +12,7 @@ namespace ServiceChecker
     public abstract class Target : ViewModelBase
     {
         private string _title;
-        private bool _isCheckeck;
+        private bool _isChecked;
         private bool _isActivable;
         private string _macAddress;
         private byte[] _wolPacket;
@@ -40,8 +40,8 @@ namespace ServiceChecker
         [XmlIgnore]
         public bool IsChecked
         {
-            get => _isCheckeck;
-            protected set => Set(ref _isCheckeck, value);
+            get => _isChecked;
+            protected set => Set(ref _isChecked, value);
         }
 
         public bool IsActivable
@@ -84,24 +84,24 @@ namespace ServiceChecker
                                                                             .ToArray();
             foreach (var item in ipInterfaceProperties)
             {
-                foreach (var multicastIPAddressInformation in item.MulticastAddresses.Select(i => i.Address))
+                foreach (var multicastAddress in item.MulticastAddresses.Select(i => i.Address))
                 {
                     // 224.0.0.1 est l'IPV4 mutlicast pour les network devices
                     // ff02::1% est l'IPV6 multicast pour les network devices
                     // On fait en fonction du multicast.
-                    if (multicastIPAddressInformation.ToString().StartsWith("ff02::1%", StringComparison.OrdinalIgnoreCase))
+                    if (multicastAddress.ToString().StartsWith("ff02::1%", StringComparison.OrdinalIgnoreCase))
                     {
                         var interfaceUnicastAddress = item.UnicastAddresses.Where(u => u.Address.AddressFamily == AddressFamily.InterNetworkV6 && !u.Address.IsIPv6LinkLocal).FirstOrDefault();
                         if(interfaceUnicastAddress == null) { continue;  }
-                        SendWakeOnLan(interfaceUnicastAddress.Address, multicastIPAddressInformation);
+                        SendWakeOnLan(interfaceUnicastAddress.Address, multicastAddress);
                         break;
                     }
-                    else if (multicastIPAddressInformation.ToString().Equals("224.0.0.1"))
+                    else if (multicastAddress.ToString().Equals("224.0.0.1"))
                     {
                         var interfaceUnicastAddress = item.UnicastAddresses.Where(u => u.Address.AddressFamily == AddressFamily.InterNetwork && !item.GetIPv4Properties().IsAutomaticPrivateAddressingActive).FirstOrDefault();
                         if (interfaceUnicastAddress != null)
                         {
-                            SendWakeOnLan(interfaceUnicastAddress.Address, multicastIPAddressInformation);
+                            SendWakeOnLan(interfaceUnicastAddress.Address, multicastAddress);
                             break;
                         }
                     }
