@@ -30,7 +30,6 @@ namespace ServiceChecker
         private Command<Target> _editSelected;
         private Target _selected;
         private double _checkRatio;
-        private bool _checkUpdateOnStartup;
 
         public AppSettings AppSettings
         {
@@ -57,26 +56,25 @@ namespace ServiceChecker
             _runAtStartupKey = Registry.CurrentUser;
             _runAtStartupKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
             _runAtStartupExpectedPath = Process.GetCurrentProcess().MainModule.FileName;
-            var exeDir = Path.GetDirectoryName(_runAtStartupExpectedPath);
             var assemblyName = Assembly.GetExecutingAssembly().GetName();
             _assemblyName = assemblyName.Name;
             ProductVersion = assemblyName.Version;
             ProductName = _assemblyName;
             ProductPlatform = platform;
             
-            Title = $"{_assemblyName}";
+            Title = _assemblyName;
 
             _xmlSerializer = new XmlSerializer(typeof(Configuration), new Type[] { typeof(Pingable) });
 
             Targets = new ObservableCollection<Target>();
             Targets.CollectionChanged += Checkables_CollectionChanged;
 
-            var settingsPath = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valterex\\MarcoPoll"));
-            if (!settingsPath.Exists)
+            var configurationDirectory = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valterex\\MarcoPoll"));
+            if (!configurationDirectory.Exists)
             {
-                settingsPath.Create();
+                configurationDirectory.Create();
             }
-            _configurationFileInfo = new FileInfo(Path.Combine(settingsPath.FullName, "Targets.xml"));
+            _configurationFileInfo = new FileInfo(Path.Combine(configurationDirectory.FullName, "Targets.xml"));
             if (!_configurationFileInfo.Exists)
             {
                 var pingable = new Pingable
@@ -180,7 +178,7 @@ namespace ServiceChecker
             }
             else
             {
-                Save(); return;
+                Save();
             }
         }
 
