@@ -16,13 +16,13 @@ namespace ServiceChecker
     public partial class App : Application
     {
         private readonly string _settingsDirectory;
-        private readonly string _settingsPath;
+        private readonly string _settingsFileName;
         private readonly XmlSerializer _settingsSerializer;
         private readonly MainViewModel _mainViewModel;
 
         public App()
         {
-            _settingsPath = "appSettings.xml";
+            _settingsFileName = "appSettings.xml";
             _settingsSerializer = new XmlSerializer(typeof(AppSettings));
             _settingsDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Valterex\\MarcoPoll");
 
@@ -36,7 +36,7 @@ namespace ServiceChecker
         {
             base.OnStartup(e);
 
-            if (!new FileInfo(Path.Combine(_settingsDirectory, _settingsPath)).Exists)
+            if (!new FileInfo(Path.Combine(_settingsDirectory, _settingsFileName)).Exists)
             {
                 var appSettings = new AppSettings
                 {
@@ -45,7 +45,7 @@ namespace ServiceChecker
                 OnSaveConfiguration(appSettings);
             }
 
-            var settingsFileInfo = new FileInfo(Path.Combine(_settingsDirectory, _settingsPath));
+            var settingsFileInfo = new FileInfo(Path.Combine(_settingsDirectory, _settingsFileName));
             using (var settingsStream = settingsFileInfo.OpenRead())
             {
                 var appSettings = (AppSettings)_settingsSerializer.Deserialize(settingsStream);
@@ -75,7 +75,7 @@ namespace ServiceChecker
             var updatesUriBase = new Uri("https://www.valterex.example");
             var versionCheckUriBase = new Uri(updatesUriBase, "/static/tools/" + assemblyName.Name + "/");
             var dispatcher = this.Dispatcher;
-            Task.Run(new Action(() =>
+            Task.Run(() =>
             {
                 var watcher = new VersionWatcher
                 {
@@ -105,13 +105,13 @@ namespace ServiceChecker
                             webClient.DownloadFile(msiSource, localMsi);
                         }
                         Process.Start("msiexec.exe", "/i \"" + localMsi + "\"");
-                        dispatcher.Invoke(new Action(() =>
+                        dispatcher.Invoke(() =>
                         {
                             Shutdown();
-                        }));
+                        });
                     }
                 }
-            }));
+            });
         }
 
         private void OnSaveConfiguration()
@@ -121,7 +121,7 @@ namespace ServiceChecker
 
         private void OnSaveConfiguration(AppSettings appSettings)
         {
-            using (var settingsFileStream = File.Create(Path.Combine(_settingsDirectory, _settingsPath)))
+            using (var settingsFileStream = File.Create(Path.Combine(_settingsDirectory, _settingsFileName)))
             {
                 _settingsSerializer.Serialize(settingsFileStream, appSettings);
             }

@@ -81,7 +81,7 @@ namespace ServiceChecker
         public void ShowAndHideTrayIcon()
         {
             Show();
-            _ni.Visible = false; ;
+            _ni.Visible = false;
         }
 
         protected override void OnStateChanged(EventArgs e)
